@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using ModelInspector.Model;
+
+namespace ModelInspector.Services;
+
+/// <summary>Document warnings (F-120..F-128, TS §11.3, §21.1).</summary>
+public interface IWarningService
+{
+    /// <summary>Warnings of the given document.</summary>
+    IReadOnlyList<WarningSnapshot> Capture(Autodesk.Revit.DB.Document doc);
+
+    /// <summary>
+    /// Captures warnings again; unlike Capture it needs no document from the caller.
+    /// </summary>
+    Task<IReadOnlyList<WarningSnapshot>> RefreshAsync(CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Writes the warnings to the given file path.
+    /// </summary>
+    Task ExportAsync(string filePath, CancellationToken cancellationToken = default);
+}
