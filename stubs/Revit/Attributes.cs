@@ -1,0 +1,29 @@
+// Stand-in for Revit's API: the attributes that Revit reads from an external command.
+namespace Autodesk.Revit.Attributes;
+
+public enum TransactionMode
+{
+    Manual,
+    ReadOnly
+}
+
+public enum RegenerationOption
+{
+    Manual
+}
+
+[AttributeUsage(AttributeTargets.Class)]
+public sealed class TransactionAttribute : Attribute
+{
+    public TransactionAttribute(TransactionMode mode) => Mode = mode;
+
+    public TransactionMode Mode { get; }
+}
+
+[AttributeUsage(AttributeTargets.Class)]
+public sealed class RegenerationAttribute : Attribute
+{
+    public RegenerationAttribute(RegenerationOption option) => Option = option;
+
+    public RegenerationOption Option { get; }
+}

@@ -1,0 +1,57 @@
+// Stand-in for Revit's API: a task dialog. With no window to show it in, it writes its title and
+// text to standard output and answers with its default button.
+namespace Autodesk.Revit.UI;
+
+public enum TaskDialogIcon
+{
+    TaskDialogIconNone,
+    TaskDialogIconError,
+    TaskDialogIconInformation
+}
+
+[Flags]
+public enum TaskDialogCommonButtons
+{
+    None = 0,
+    Ok = 1,
+    Cancel = 2,
+    Close = 4
+}
+
+public enum TaskDialogResult
+{
+    None,
+    Ok,
+    Cancel,
+    Close
+}
+
+public sealed class TaskDialog
+{
+    public TaskDialog(string title) => Title = title;
+
+    public string Title { get; }
+
+    public string MainInstruction { get; set; } = string.Empty;
+
+    public string MainContent { get; set; } = string.Empty;
+
+    public string ExpandedContent { get; set; } = string.Empty;
+
+    public TaskDialogIcon MainIcon { get; set; }
+
+    public TaskDialogCommonButtons CommonButtons { get; set; } = TaskDialogCommonButtons.Close;
+
+    public static TaskDialogResult Show(string title, string mainInstruction) =>
+        new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
+
+    /// <summary>The default button is the first of Ok, Cancel and Close that the dialog has.</summary>
+    public TaskDialogResult Show()
+    {
+        Console.WriteLine($"[{Title}] {MainInstruction}");
+        if (MainContent.Length > 0) Console.WriteLine(MainContent);
+        if (CommonButtons.HasFlag(TaskDialogCommonButtons.Ok)) return TaskDialogResult.Ok;
+        if (CommonButtons.HasFlag(TaskDialogCommonButtons.Cancel)) return TaskDialogResult.Cancel;
+        return CommonButtons.HasFlag(TaskDialogCommonButtons.Close) ? TaskDialogResult.Close : TaskDialogResult.None;
+    }
+}
