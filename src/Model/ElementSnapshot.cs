@@ -1,5 +1,3 @@
-using ModelInspector.Extraction;
-
 namespace ModelInspector.Model;
 
 /// <summary>

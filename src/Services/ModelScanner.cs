@@ -58,10 +58,10 @@ public sealed class ModelScanner : IModelScanner
                 elements,
                 warnings,
                 groupTypes,
-                DocumentTitle: doc.Title,
-                ViewName: view?.Name ?? string.Empty,
-                ViewId: view?.Id.Value ?? 0L,
-                ScanDuration: stopwatch.Elapsed);
+                documentTitle: doc.Title,
+                activeViewName: view?.Name ?? string.Empty,
+                activeViewId: view?.Id.Value ?? 0L,
+                scanDuration: stopwatch.Elapsed);
         }
         finally
         {

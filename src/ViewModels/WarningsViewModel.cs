@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.IO;
 using ModelInspector.Infrastructure;
 using ModelInspector.Model;
 using ModelInspector.Services;
