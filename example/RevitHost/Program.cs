@@ -31,7 +31,7 @@ void Click(IExternalCommand command)
     Report(command.GetType().Name, () =>
     {
         Result result = command.Execute(new ExternalCommandData(session), ref message, new ElementSet());
-        return message.Length == 0 ? result : $"{result} ({message})";
+        return message.Length == 0 ? result : $"{result} ({message.Trim()})";
     });
 }
 
@@ -44,7 +44,7 @@ static void Report(string step, Func<object> call)
     }
     catch (Exception ex)
     {
-        Console.WriteLine($"{step} threw: {ex.Message}");
+        Console.WriteLine($"{step} threw: {ex.Message.Trim()}");
     }
 }
 
