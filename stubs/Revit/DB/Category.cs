@@ -7,14 +7,11 @@ namespace Autodesk.Revit.DB;
 
 public enum BuiltInCategory
 {
-    INVALID = -1,
     OST_Walls = -2001,
     OST_Doors = -2002,
     OST_Floors = -2003,
-    OST_Levels = -2004,
     OST_Lines = -2005,
     OST_TextNotes = -2006,
-    OST_Dimensions = -2007,
     OST_Constraints = -2008,
     OST_ImportObjectStyles = -2009,
     OST_IOSModelGroups = -2010,

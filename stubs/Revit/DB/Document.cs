@@ -31,10 +31,10 @@ public sealed class Document
     public Settings Settings { get; }
 
     /// <summary>The session the document is open in; null while it is closed.</summary>
-    public Application? Application { get; internal set; }
+    internal Application? Application { get; set; }
 
     /// <summary>True while a transaction is started on the document.</summary>
-    public bool IsModifiable { get; private set; }
+    internal bool IsModifiable { get; private set; }
 
     internal List<Workset> Worksets { get; } = new();
 

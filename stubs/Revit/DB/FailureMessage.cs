@@ -3,9 +3,7 @@ namespace Autodesk.Revit.DB;
 
 public enum FailureSeverity
 {
-    None,
-    Warning,
-    Error
+    Warning
 }
 
 public sealed class FailureDefinitionId

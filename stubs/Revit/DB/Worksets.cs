@@ -10,7 +10,6 @@ public enum WorksetKind
 
 public enum WorksetVisibility
 {
-    Visible,
     Hidden,
     UseGlobalSetting
 }
@@ -27,7 +26,7 @@ public sealed class Workset
 
     public string Name { get; }
 
-    public WorksetKind Kind => WorksetKind.UserWorkset;
+    internal WorksetKind Kind => WorksetKind.UserWorkset;
 
     /// <summary>Adds a user workset; the first one makes the document workshared.</summary>
     public static Workset Create(Document document, string name)

@@ -20,12 +20,7 @@ public static class DockablePanes
 
 public enum DockPosition
 {
-    Top,
-    Left,
-    Right,
-    Bottom,
-    Tabbed,
-    Floating
+    Tabbed
 }
 
 public sealed class DockablePaneState

@@ -14,23 +14,21 @@ public enum TaskDialogCommonButtons
 {
     None = 0,
     Ok = 1,
-    Cancel = 2,
-    Close = 4
+    Close = 2
 }
 
 public enum TaskDialogResult
 {
     None,
     Ok,
-    Cancel,
     Close
 }
 
 public sealed class TaskDialog
 {
-    public TaskDialog(string title) => Title = title;
+    private readonly string _title;
 
-    public string Title { get; }
+    public TaskDialog(string title) => _title = title;
 
     public string MainInstruction { get; set; } = string.Empty;
 
@@ -45,13 +43,12 @@ public sealed class TaskDialog
     public static TaskDialogResult Show(string title, string mainInstruction) =>
         new TaskDialog(title) { MainInstruction = mainInstruction }.Show();
 
-    /// <summary>The default button is the first of Ok, Cancel and Close that the dialog has.</summary>
+    /// <summary>The default button is Ok where the dialog has one, else Close.</summary>
     public TaskDialogResult Show()
     {
-        Console.WriteLine($"[{Title}] {MainInstruction}");
+        Console.WriteLine($"[{_title}] {MainInstruction}");
         if (MainContent.Length > 0) Console.WriteLine(MainContent);
         if (CommonButtons.HasFlag(TaskDialogCommonButtons.Ok)) return TaskDialogResult.Ok;
-        if (CommonButtons.HasFlag(TaskDialogCommonButtons.Cancel)) return TaskDialogResult.Cancel;
         return CommonButtons.HasFlag(TaskDialogCommonButtons.Close) ? TaskDialogResult.Close : TaskDialogResult.None;
     }
 }
