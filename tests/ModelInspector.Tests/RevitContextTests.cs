@@ -40,9 +40,10 @@ public class RevitContextTests
     }
 
     [Fact]
-    public async Task Queued_work_is_cancelled_by_its_token_before_it_runs_and_by_disposal()
+    public async Task Task_queue_is_initialised_once_and_cancels_work_by_token_before_it_runs_and_on_disposal()
     {
         using var session = new Session();
+        Assert.Throws<InvalidOperationException>(() => session.RevitTask.Initialize());
         bool ran = false;
         using var cancellation = new CancellationTokenSource();
 

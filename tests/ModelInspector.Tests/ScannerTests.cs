@@ -33,6 +33,9 @@ public class ScannerTests
         Assert.Equal(("Walls", "Basic Wall", "Generic 200", "Level 1", "Architecture"),
             (wall.CategoryName, wall.FamilyName, wall.TypeName, wall.LevelName, wall.WorksetName));
         Assert.Equal("Option 1", snapshot.Elements.Single(e => e.Id == model.Door.Id.Value).DesignOptionName);
+        // A type without a family name is a system family; an element without a type has neither.
+        Assert.Equal(("<System family>", "Core"), snapshot.Elements.Where(e => e.Id == model.Group.Id.Value).Select(e => (e.FamilyName, e.TypeName)).Single());
+        Assert.Equal(("<No family>", "<No type>"), snapshot.Elements.Where(e => e.Id == model.Import.Id.Value).Select(e => (e.FamilyName, e.TypeName)).Single());
         Assert.Equal(("Tower", "Level 1", model.Plan.Id.Value), (snapshot.DocumentTitle, snapshot.ActiveViewName, snapshot.ActiveViewId));
         Assert.Equal("Walls: Wall A | Walls: Wall B", Assert.Single(snapshot.Warnings).ElementsSummary);
         Assert.Equal(new[] { ("Core", true, 1), ("Stair", true, 0), ("Tags", false, 0) },
