@@ -29,9 +29,9 @@ public class RevitContextTests
         Assert.Equal(2, contextChanges); // the document opened, then its view was activated
         Assert.True(session.Context.HasActiveDocument);
 
-        Commit(model.Document, () => model.Add(new Element { Name = "New wall" }));
-        Commit(model.Document, () => model.Document.Delete(model.Floor.Id));
-        Commit(model.Document, () => { });
+        model.Commit(() => model.Add(new Element { Name = "New wall" }));
+        model.Commit(() => model.Document.Delete(model.Floor.Id));
+        model.Commit(() => { });
         Assert.Equal(new[] { true, true, false }, structural);
 
         model.Document.Close();
@@ -69,13 +69,5 @@ public class RevitContextTests
         Assert.False(availability.IsCommandAvailable(revit, new CategorySet()));
         session.Open();
         Assert.True(availability.IsCommandAvailable(revit, new CategorySet()));
-    }
-
-    private static void Commit(Document document, Action change)
-    {
-        using var tx = new Transaction(document, "change");
-        tx.Start();
-        change();
-        tx.Commit();
     }
 }

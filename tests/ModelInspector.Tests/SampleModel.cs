@@ -73,6 +73,15 @@ internal sealed class SampleModel
 
     public T Add<T>(T element) where T : Element => Document.Add(element);
 
+    /// <summary>Makes the change inside a committed transaction, as Revit requires.</summary>
+    public void Commit(Action change)
+    {
+        using var tx = new Transaction(Document, "change");
+        tx.Start();
+        change();
+        tx.Commit();
+    }
+
     private Category Category(BuiltInCategory builtInCategory) =>
         Autodesk.Revit.DB.Category.GetCategory(Document, builtInCategory);
 }

@@ -13,12 +13,7 @@ public class SelectionAndNavigationTests
         var changes = new List<long[]>();
         session.Context.SelectionChanged += (_, e) => changes.Add(e.SelectedIds.ToArray());
         var deleted = model.Add(new Element { Name = "Gone" }).Id;
-        using (var tx = new Transaction(model.Document, "delete"))
-        {
-            tx.Start();
-            model.Document.Delete(deleted);
-            tx.Commit();
-        }
+        model.Commit(() => model.Document.Delete(deleted));
 
         await session.Run(session.Selection.SelectAsync(new[] { deleted.Value, model.WallA.Id.Value, model.Door.Id.Value }));
         IReadOnlyCollection<long> selected = await session.Run(session.Selection.GetSelectionAsync());
