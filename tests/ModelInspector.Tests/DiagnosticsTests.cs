@@ -1,3 +1,4 @@
+using Autodesk.Revit.DB;
 using ModelInspector.Model;
 using ModelInspector.Model.Diagnostics;
 using ModelInspector.Services;
@@ -12,6 +13,9 @@ public class DiagnosticsTests
     {
         using var session = new Session();
         SampleModel model = session.Open();
+        // A constraint drawn in another view is not hidden in the active one.
+        View section = model.Add(new View { Name = "Section 1" });
+        Dimension elsewhere = model.Add(new Dimension { Category = model.ShownConstraint.Category, OwnerViewId = section.Id });
 
         ModelSnapshot snapshot = await session.Run(session.Scanner.ScanAsync(
             new ScanRequest { Scope = InspectorScope.EntireModel, IncludeAnnotations = true }));
@@ -20,6 +24,7 @@ public class DiagnosticsTests
         Assert.Equal(ExplodedCad, snapshot.Elements.Single(e => e.Id == model.ExplodedLine.Id.Value).Flags);
         Assert.Equal(None, snapshot.Elements.Single(e => e.Id == model.ShownConstraint.Id.Value).Flags);
         Assert.Equal(HiddenInView | HiddenConstraint, snapshot.Elements.Single(e => e.Id == model.HiddenConstraint.Id.Value).Flags);
+        Assert.Equal(None, snapshot.Elements.Single(e => e.Id == elsewhere.Id.Value).Flags);
 
         IReadOnlyList<DiagnosticFinding> findings = session.Engine.Evaluate(snapshot);
 

@@ -120,11 +120,11 @@ public sealed class DiagnosticsEngine : IDiagnosticsEngine
         // constraint is reported.
         if (view == null || view.IsTemplate) return result;
 
-        // Every constraint in the document that the active view does not
-        // show is reported as hidden.
+        // Every constraint of the active view, or of no view, that the active view does not show
+        // is reported as hidden.
         try
         {
-            // Constraints the view shows; every constraint in the document that is not in this set
+            // Constraints the view shows; every other constraint that is not drawn in another view
             // counts as hidden.
             HashSet<long> visibleInView = new FilteredElementCollector(doc, view.Id)
                 .OfCategory(BuiltInCategory.OST_Constraints)
@@ -141,6 +141,8 @@ public sealed class DiagnosticsEngine : IDiagnosticsEngine
 
                 long id = element.Id.Value;
                 if (visibleInView.Contains(id)) continue;
+                // A constraint drawn in another view belongs to that view, not hidden in this one.
+                if (element.OwnerViewId != ElementId.InvalidElementId && element.OwnerViewId != view.Id) continue;
 
                 // A synthetic entry for a constraint the scan may not hold, carrying both hidden
                 // flags and a type id of 0.
