@@ -253,9 +253,13 @@ public sealed class InspectorViewModel : ObservableObject, IDisposable
             return;
         }
 
-        // With no document, all panels are emptied so they show no data from a closed model.
+        // With no document, all panels are emptied so they show no data from a closed model. The
+        // running scan and the cached snapshot go too, so neither brings the closed model's tree back.
         if (!_context.HasActiveDocument)
         {
+            _scanCts?.Cancel();
+            _snapshot = ModelSnapshot.Empty;
+            _byId = new();
             Nodes.Clear();
             Findings.Clear();
             Warnings.Load(Array.Empty<WarningSnapshot>());
@@ -365,11 +369,21 @@ public sealed class InspectorViewModel : ObservableObject, IDisposable
             var snapshot = _snapshot;
             var grouping = Grouping;
             var nodes = await Task.Run(() => TreeBuilder.Build(snapshot, grouping)).ConfigureAwait(true);
+            // A newer scan or grouping has superseded this rebuild, so its tree must not replace theirs.
+            if (!ReferenceEquals(snapshot, _snapshot) || grouping != Grouping)
+            {
+                return;
+            }
+
             ReplaceNodes(nodes);
         }
         finally
         {
-            IsBusy = false;
+            // A running scan owns IsBusy, so only the scan may clear it.
+            if (_scanCts is null)
+            {
+                IsBusy = false;
+            }
         }
     }
 
@@ -514,14 +528,16 @@ public sealed class InspectorViewModel : ObservableObject, IDisposable
 
     private async Task ZoomIsolateAsync()
     {
-        if (SelectedNode is null)
+        // The node is read once, as a refresh during the push may clear or replace SelectedNode.
+        var node = SelectedNode;
+        if (node is null)
         {
             return;
         }
 
         // The elements are selected first, then the view zooms to and isolates the same ids.
-        await PushSelectionToRevitAsync(SelectedNode).ConfigureAwait(true);
-        await _navigation.ZoomAndIsolateAsync(SelectedNode.ElementIds).ConfigureAwait(true);
+        await PushSelectionToRevitAsync(node).ConfigureAwait(true);
+        await _navigation.ZoomAndIsolateAsync(node.ElementIds).ConfigureAwait(true);
     }
 
     private Task SelectDiagnosticAsync()
