@@ -10,9 +10,9 @@ using ModelInspector.Infrastructure;
 namespace ModelInspector.App;
 
 /// <summary>
-/// Revit external application (F-010..F-013, TS §1, §9):
+/// Revit external application:
 /// initialises logging, builds the dependency graph, registers the single
-/// dockable pane (F-010) and the ribbon command inside the shared Syvonor panel (F-012).
+/// dockable pane and the ribbon command inside the shared Syvonor panel.
 /// </summary>
 public sealed class ModelInspectorApplication : IExternalApplication
 {
@@ -27,7 +27,7 @@ public sealed class ModelInspectorApplication : IExternalApplication
     /// </summary>
     internal static AppServices? Services { get; private set; }
 
-    /// <summary>Installed plug-in version, read from the assembly (TS §1).</summary>
+    /// <summary>Installed plug-in version, read from the assembly.</summary>
     internal static string PluginVersion =>
         Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? "1.0.0.0";
 
@@ -107,7 +107,7 @@ public sealed class ModelInspectorApplication : IExternalApplication
     }
 
     /// <summary>
-    /// Startup licence check (TS §9.2): reports whether a valid local licence is
+    /// Startup licence check: reports whether a valid local licence is
     /// present, logging the result. It never blocks startup or prompts - the
     /// command-gated flow in <c>ShowInspectorCommand</c> presents activation when
     /// no valid licence is found.
@@ -155,7 +155,7 @@ public sealed class ModelInspectorApplication : IExternalApplication
 
     private static void EnsureRibbonTab(UIControlledApplication application, string tabName)
     {
-        // Trying to create an existing tab yields ArgumentException (F-012).
+        // Trying to create an existing tab yields ArgumentException.
         try
         {
             // Revit offers no existence check here, so creation is attempted and the duplicate

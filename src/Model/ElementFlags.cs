@@ -2,7 +2,7 @@ namespace ModelInspector.Model;
 
 /// <summary>
 /// Bit flags describing why/how an element is hidden or otherwise notable
-/// (TS §7.4: hidden status is reported in explicit bit flags).
+/// (hidden status is reported in explicit bit flags).
 /// </summary>
 [System.Flags]
 public enum ElementFlags

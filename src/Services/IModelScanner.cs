@@ -6,7 +6,7 @@ namespace ModelInspector.Services;
 
 /// <summary>
 /// Produces an immutable <see cref="ModelSnapshot"/> from one limited-time
-/// external-event call (TS §7.3: never keep Revit elements between external calls).
+/// external-event call (never keep Revit elements between external calls).
 /// </summary>
 public interface IModelScanner
 {

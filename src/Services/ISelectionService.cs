@@ -4,13 +4,13 @@ using System.Threading.Tasks;
 
 namespace ModelInspector.Services;
 
-/// <summary>Two-way sync with the Revit UI selection (F-060..F-069, TS §11.5).</summary>
+/// <summary>Two-way sync with the Revit UI selection.</summary>
 public interface ISelectionService
 {
     /// <summary>Selects elements in the active view; invalid ids are skipped without losing valid ones.</summary>
     Task SelectAsync(IReadOnlyCollection<long> elementIds, CancellationToken cancellationToken = default);
 
-    /// <summary>Current Revit selection as element ids (F-067).</summary>
+    /// <summary>Current Revit selection as element ids.</summary>
     Task<IReadOnlyCollection<long>> GetSelectionAsync(CancellationToken cancellationToken = default);
 
     /// <summary>Clears the current Revit selection.</summary>

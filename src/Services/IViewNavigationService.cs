@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 namespace ModelInspector.Services;
 
-/// <summary>Zoom/isolate actions on the active view (F-200, F-201, TS §11.6).</summary>
+/// <summary>Zoom/isolate actions on the active view.</summary>
 public interface IViewNavigationService
 {
     /// <summary>Sets the active Revit selection to the ids (if they are visible) and shows it.</summary>
@@ -12,7 +12,7 @@ public interface IViewNavigationService
 
     /// <summary>
     /// Isolates the given elements in the active view (Temporary Isolate/Hide).
-    /// The caller ensures the count is within the configured threshold (F-205).
+    /// The caller ensures the count is within the configured threshold.
     /// </summary>
     Task IsolateAsync(IReadOnlyCollection<long> elementIds, CancellationToken cancellationToken = default);
 

@@ -5,7 +5,7 @@ using ModelInspector.Model;
 
 namespace ModelInspector.Services;
 
-/// <summary>Document warnings (F-120..F-128, TS §11.3, §21.1).</summary>
+/// <summary>Document warnings.</summary>
 public interface IWarningService
 {
     /// <summary>Warnings of the given document.</summary>

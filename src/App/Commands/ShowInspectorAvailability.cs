@@ -4,7 +4,7 @@ using Autodesk.Revit.UI;
 namespace ModelInspector.App.Commands;
 
 /// <summary>
-/// Availability-gates the inspector button (TS F-010): disabled when no document is
+/// Availability-gates the inspector button: disabled when no document is
 /// open or while a Family Editor document is open (family editing is out of scope).
 /// </summary>
 public sealed class ShowInspectorAvailability : IExternalCommandAvailability

@@ -12,7 +12,7 @@ using ModelInspector.ViewModels;
 namespace ModelInspector.App.Commands;
 
 /// <summary>
-/// Opens the Model Inspector dockable pane (F-010). Licence-gated (F-032):
+/// Opens the Model Inspector dockable pane. Licence-gated:
 /// validates the licence, prompts for activation when missing or invalid,
 /// and refreshes the model scan once the pane is visible.
 /// </summary>
@@ -74,7 +74,7 @@ public sealed class ShowInspectorCommand : IExternalCommand
     }
 
     /// <summary>
-    /// Returns a valid licence outcome (F-032), prompting for activation when
+    /// Returns a valid licence outcome, prompting for activation when
     /// there is no valid local licence. Returns the licence failure as-is when
     /// the configuration is unreadable or the user cancels activation.
     /// </summary>
