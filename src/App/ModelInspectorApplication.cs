@@ -42,15 +42,15 @@ public sealed class ModelInspectorApplication : IExternalApplication
             // recorded.
             Log.Initialize(PluginVersion);
             RaldaLiaModuleRegistry.Register(new RaldaLiaModule(
-                "model-inspector",
-                "Model Inspector",
-                "Browses the model by Category, Family, Type and Instance, manages warnings and reports what the model is hiding.",
+                Constants.ProductId,
+                Constants.ProductDisplayName,
+                Constants.ProductTagline,
                 PluginVersion,
-                "2027"));
+                Constants.BuiltForRevitVersion));
             // TryCreate may yield null, so every telemetry call in the plug-in goes through the
             // null-conditional operator.
             Telemetry = TelemetrySession.TryCreate(
-                "model-inspector", PluginVersion,
+                Constants.ProductId, PluginVersion,
                 application.ControlledApplication.VersionNumber, Log.Info);
             Telemetry?.Startup();
 
@@ -62,13 +62,13 @@ public sealed class ModelInspectorApplication : IExternalApplication
             // same InspectorPaneId.
             application.RegisterDockablePane(
                 Constants.InspectorPaneId,
-                "Model Inspector",
+                Constants.PaneTitle,
                 Services.Pane);
 
             // The tab and panel are shared with other plug-ins, so both are reused if they already
             // exist.
-            EnsureRibbonTab(application, "Syvonor");
-            _sharedPanel = GetOrCreateRibbonPanel(application, "Syvonor", "Syvonor Tools");
+            EnsureRibbonTab(application, Constants.RibbonTabName);
+            _sharedPanel = GetOrCreateRibbonPanel(application, Constants.RibbonTabName, Constants.RibbonPanelName);
             AddInspectorButton(_sharedPanel);
             // The Help button is added after initialisation so it lands after the inspector button
             // in the shared panel.
@@ -177,20 +177,19 @@ public sealed class ModelInspectorApplication : IExternalApplication
     }
 
     /// <summary>
-    /// The button name "ModelInspectorCommand" is the duplicate check key and must match the
-    /// PushButtonData name below.
+    /// The button name is the duplicate check key and must match the PushButtonData name below.
     /// </summary>
     private static void AddInspectorButton(RibbonPanel panel)
     {
         // Idempotent re-load: skip if the button is already in the shared panel.
-        if (panel.GetItems().Any(i => i.Name == "ModelInspectorCommand"))
+        if (panel.GetItems().Any(i => i.Name == Constants.InspectorButtonName))
         {
             return;
         }
 
         string assemblyPath = Assembly.GetExecutingAssembly().Location;
         var buttonData = new PushButtonData(
-            "ModelInspectorCommand",
+            Constants.InspectorButtonName,
             "Model\nInspector",
             assemblyPath,
             "ModelInspector.App.Commands.ShowInspectorCommand")
@@ -207,14 +206,14 @@ public sealed class ModelInspectorApplication : IExternalApplication
 
     private static void AddHelpButton(RibbonPanel panel)
     {
-        if (panel.GetItems().Any(i => i.Name == "RaldaLiaHelpCommand"))
+        if (panel.GetItems().Any(i => i.Name == Constants.HelpButtonName))
         {
             return;
         }
 
         string assemblyPath = Assembly.GetExecutingAssembly().Location;
         var buttonData = new PushButtonData(
-            "RaldaLiaHelpCommand",
+            Constants.HelpButtonName,
             "Help",
             assemblyPath,
             "ModelInspector.App.Commands.HelpCommand")

@@ -22,7 +22,7 @@ public sealed class HelpCommand : IExternalCommand
         ElementSet elements)
     {
         // Same telemetry notice as the inspector command, shown before the Help window opens.
-        RaldaLiaSystems.Licensing.Telemetry.TelemetryNotice.ShowIfNeeded(ModelInspectorApplication.Telemetry, "Model Inspector", commandData.Application.MainWindowHandle);
+        RaldaLiaSystems.Licensing.Telemetry.TelemetryNotice.ShowIfNeeded(ModelInspectorApplication.Telemetry, Constants.ProductDisplayName, commandData.Application.MainWindowHandle);
         try
         {
             Result result = ExecuteCore(commandData, ref message, elements);

@@ -26,7 +26,7 @@ public sealed class ShowInspectorCommand : IExternalCommand
         ElementSet elements)
     {
         // The notice is shown before the licence check, even when the command later cancels.
-        TelemetryNotice.ShowIfNeeded(ModelInspectorApplication.Telemetry, "Model Inspector", commandData.Application.MainWindowHandle);
+        TelemetryNotice.ShowIfNeeded(ModelInspectorApplication.Telemetry, Constants.ProductDisplayName, commandData.Application.MainWindowHandle);
         try
         {
             Result result = ExecuteCore(commandData, ref message, elements);
