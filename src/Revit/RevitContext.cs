@@ -2,8 +2,6 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
-using ModelInspector.Revit;
-using UIDocument = Autodesk.Revit.UI.UIDocument;
 using RevitApplication = Autodesk.Revit.ApplicationServices.Application;
 
 namespace ModelInspector.Revit;
@@ -15,12 +13,12 @@ namespace ModelInspector.Revit;
 public sealed class RevitContext : IRevitContext, IDisposable
 {
     private readonly RevitTask _revitTask;
-    private readonly Autodesk.Revit.UI.UIControlledApplication _controlledApplication;
+    private readonly UIControlledApplication _controlledApplication;
     private UIApplication? _uiApplication;
     private bool _disposed;
 
     public RevitContext(
-        Autodesk.Revit.UI.UIControlledApplication controlledApplication,
+        UIControlledApplication controlledApplication,
         RevitTask revitTask)
     {
         _controlledApplication = controlledApplication;
@@ -48,7 +46,7 @@ public sealed class RevitContext : IRevitContext, IDisposable
         // fallback source for it.
         _controlledApplication.ControlledApplication.ApplicationInitialized += OnApplicationInitialized;
         _controlledApplication.ControlledApplication.DocumentChanged += OnDocumentChanged;
-        _controlledApplication.ControlledApplication.DocumentOpened += OnDocumentOpenedOrClosed;
+        _controlledApplication.ControlledApplication.DocumentOpened += OnDocumentOpened;
         _controlledApplication.ControlledApplication.DocumentClosed += OnDocumentClosed;
         _controlledApplication.ViewActivated += OnViewActivated;
     }
@@ -60,7 +58,7 @@ public sealed class RevitContext : IRevitContext, IDisposable
     {
         _controlledApplication.ControlledApplication.ApplicationInitialized -= OnApplicationInitialized;
         _controlledApplication.ControlledApplication.DocumentChanged -= OnDocumentChanged;
-        _controlledApplication.ControlledApplication.DocumentOpened -= OnDocumentOpenedOrClosed;
+        _controlledApplication.ControlledApplication.DocumentOpened -= OnDocumentOpened;
         _controlledApplication.ControlledApplication.DocumentClosed -= OnDocumentClosed;
         _controlledApplication.ViewActivated -= OnViewActivated;
         // SelectionChanged is attached only once a UIApplication is known, so it is detached only
@@ -125,7 +123,7 @@ public sealed class RevitContext : IRevitContext, IDisposable
         _uiApplication.SelectionChanged += OnRevitSelectionChanged;
     }
 
-    private void OnRevitSelectionChanged(object? sender, Autodesk.Revit.UI.Events.SelectionChangedEventArgs e)
+    private void OnRevitSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
         // Copying the delegate to a local means a subscriber removed in the meantime cannot cause
         // a null call. With no subscribers, the selection is not read at all.
@@ -159,10 +157,7 @@ public sealed class RevitContext : IRevitContext, IDisposable
         ModelChanged?.Invoke(this, new RevitModelChangedEventArgs(structural));
     }
 
-    /// <summary>
-    /// This handler is attached only to DocumentOpened; closing is handled by OnDocumentClosed.
-    /// </summary>
-    private void OnDocumentOpenedOrClosed(object? sender, DocumentOpenedEventArgs e)
+    private void OnDocumentOpened(object? sender, DocumentOpenedEventArgs e)
     {
         ActiveContextChanged?.Invoke(this, EventArgs.Empty);
     }
