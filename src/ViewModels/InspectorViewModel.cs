@@ -460,7 +460,7 @@ public sealed class InspectorViewModel : ObservableObject, IDisposable
 
         var path = BuildPath(element);
         // Navigation matches node names exactly and by ordinal comparison. The labels from
-        // BuildPath, including "<No level>" and "<Not workshared>", must stay identical to the
+        // BuildPath, including the no-level and not-workshared ones, must stay identical to the
         // names the tree builder gives its groups, or the sync stops silently.
         var current = Nodes.FirstOrDefault(n => string.Equals(n.Name, path[0], StringComparison.Ordinal));
         // path[0] was matched against the roots, so the walk starts at level 1. Each ancestor is
@@ -502,13 +502,13 @@ public sealed class InspectorViewModel : ObservableObject, IDisposable
         {
             GroupingMode.LevelCategoryTypeInstance => new[]
             {
-                string.IsNullOrEmpty(element.LevelName) ? "<No level>" : element.LevelName,
+                string.IsNullOrEmpty(element.LevelName) ? TreeBuilder.NoLevelLabel : element.LevelName,
                 element.CategoryName,
                 element.TypeName,
             },
             GroupingMode.WorksetCategoryTypeInstance => new[]
             {
-                string.IsNullOrEmpty(element.WorksetName) ? "<Not workshared>" : element.WorksetName,
+                string.IsNullOrEmpty(element.WorksetName) ? TreeBuilder.NotWorksharedLabel : element.WorksetName,
                 element.CategoryName,
                 element.TypeName,
             },

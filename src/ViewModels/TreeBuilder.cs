@@ -11,8 +11,8 @@ namespace ModelInspector.ViewModels;
 /// </summary>
 public static class TreeBuilder
 {
-    private const string NoLevelLabel = "<No level>";
-    private const string NotWorksharedLabel = "<Not workshared>";
+    internal const string NoLevelLabel = "<No level>";
+    internal const string NotWorksharedLabel = "<Not workshared>";
 
     public static IReadOnlyList<InspectorNode> Build(ModelSnapshot snapshot, GroupingMode mode, CancellationToken cancellationToken = default)
     {
