@@ -98,7 +98,7 @@ public partial class InspectorPane : UserControl, IDockablePaneProvider
     /// and counts as outside the expander.
     /// </summary>
     private static DependencyObject? VisualTreeHelperSafeParent(DependencyObject child)
-        => child is System.Windows.Media.Visual or System.Windows.Media.Media3D.Visual3D
+        => child is Visual or System.Windows.Media.Media3D.Visual3D
             ? VisualTreeHelper.GetParent(child)
             : null;
 }
